@@ -41,7 +41,8 @@ namespace Sharp.AssemblyUtilities
 
         /// <summary>
         /// Handles resolve events for both domains: first by display name, then by simple name from
-        /// this tool's own directory.
+        /// this tool's own directory. When neither finds it, it answers null, so the next handler
+        /// (the scanner's, which probes the inspected file's directory) gets its turn.
         /// </summary>
         private Assembly AssemblyResolveHandler(object sender, ResolveEventArgs args)
         {
@@ -65,7 +66,8 @@ namespace Sharp.AssemblyUtilities
             }
 
             //If it fails loading it, try to load it from the directory of this application:
-            assembly = Assembly.LoadFrom(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\" + args.Name.Split(',')[0].Trim() + ".dll");
+            string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\" + args.Name.Split(',')[0].Trim() + ".dll";
+            assembly = File.Exists(path) ? Assembly.LoadFrom(path) : null;
 
             WireUnwireEventsHandlers(true);
 

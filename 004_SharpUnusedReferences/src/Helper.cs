@@ -43,7 +43,7 @@ namespace Sharp.UnusedReferences
             {
                 // Passed to CreatePane as its visibility and clear-with-solution flags, both set
                 // to 1.
-                const uint flag_ActivatePane = 1;
+                const int flag_ActivatePane = 1;
                 const int dontForceVisible = 1;
                 Guid windowPaneGuid = VSConstants.GUID_OutWindowGeneralPane;
                 IVsOutputWindowPane windowPane;

@@ -3,6 +3,7 @@ namespace Sharp.UnusedReferences
     using System.Collections.Generic;
     using System.ComponentModel.Design;
     using System.Drawing;
+    using Microsoft.VisualStudio;
     using System.Runtime.InteropServices;
     using Microsoft.VisualStudio.Shell.Design;
     using Microsoft.VisualStudio.Shell.Interop;

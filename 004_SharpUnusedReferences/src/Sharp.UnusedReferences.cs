@@ -14,7 +14,7 @@ using Microsoft.VisualStudio.Shell.Design;
 using Microsoft.VisualStudio.Shell.Interop;
 using EnvDTE;
 using EnvDTE80;
-using AssemblyUtilities;
+using Sharp.AssemblyUtilities;
 
 namespace Sharp.UnusedReferences
 {

@@ -15,9 +15,12 @@ namespace Sharp.UnusedReferences
 		/* 'System' namespaces types can be loaded without using the calling assembly */
 		Type TryLoad(string theTypeName, string theAssemblyString) {
 			Type retType = null;
-			Assembly asm = Assembly.Load(theAssemblyString);
+			Assembly asm = null;
+			// Load throws for a name it cannot find; LoadFrom then takes it as a path, and null
+			// stands for neither.
+			try { asm = Assembly.Load(theAssemblyString); } catch (Exception) { }
 			if (asm == null)
-				asm = Assembly.LoadFrom(theAssemblyString);
+				try { asm = Assembly.LoadFrom(theAssemblyString); } catch (Exception) { }
 			if (asm != null)
 				retType = asm.GetType(theTypeName, false, true);
 			return retType;
@@ -360,6 +363,17 @@ namespace Sharp.UnusedReferences
 			TypeView classInspector = new TypeView();
 			classInspector.Run (args);
 			return 0;
+		}
+	}
+
+	/// <summary>
+	/// Orders members by Name, so methods, properties and fields are listed alphabetically.
+	/// </summary>
+	public class myComparer : IComparer
+	{
+		public int Compare(object x, object y)
+		{
+			return String.Compare(((MemberInfo)x).Name, ((MemberInfo)y).Name);
 		}
 	}
 }
