@@ -64,7 +64,7 @@ namespace Sharp.Tests
         }
 
         [Fact]
-        public void AnUnknownNameOrNoArgumentIsReported()
+        public void ATypeNameAloneIsLookedUpOrReported()
         {
             Assert.Equal("Cannot load a type by the name 'Foo.Bar'\n", Run("Foo.Bar"));
             Assert.Contains("System.Version", Run("System.Version"));
