@@ -88,5 +88,30 @@ namespace Sharp.Tests
 
             Assert.Throws<DirectoryNotFoundException>(() => FileSystemHelper.CopyDirectory(Path.Combine(root, "missing"), target, null));
         }
+
+        [Fact]
+        public void CopyDirectoryGoesOnPastAFileThatFails()
+        {
+            string root = Compiled.NewDirectory();
+            string source = Path.Combine(root, "source");
+            string target = Path.Combine(root, "target");
+            Directory.CreateDirectory(source);
+            foreach (string name in new[] { "a.txt", "b.txt", "c.txt", "d.txt" })
+            {
+                File.WriteAllText(Path.Combine(source, name), name);
+            }
+            List<string> messages;
+            // b.txt is in use, so that one copy fails.
+            using (new FileStream(Path.Combine(source, "b.txt"), FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+                messages = FileSystemHelper.CopyDirectory(source, target, null);
+            }
+
+            Assert.Single(messages);
+            foreach (string name in new[] { "a.txt", "c.txt", "d.txt" })
+            {
+                Assert.Equal(name, File.ReadAllText(Path.Combine(target, name)));
+            }
+        }
     }
 }

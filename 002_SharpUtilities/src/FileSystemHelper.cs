@@ -125,10 +125,10 @@ namespace Sharp.Utilities
 
             try
             {
-                // Opening for write is only a probe. It can create an empty file if none exists,
-                // and an UnauthorizedAccessException is not an IOException, so it propagates
-                // instead of returning true.
-                stream = File.OpenWrite(Path);
+                // Opening for write is only a probe and creates no file; a missing file throws
+                // FileNotFoundException, an IOException. An UnauthorizedAccessException is not an
+                // IOException, so it propagates instead of returning true.
+                stream = File.Open(Path, FileMode.Open, FileAccess.Write);
             }
             catch (IOException) //Problem!!! Could not open access local path
             {
@@ -208,8 +208,8 @@ namespace Sharp.Utilities
                     Errors, ExcludedPaths);
             }
 
-            // One try wraps the whole file loop, so the first failing copy records its message and
-            // skips every remaining file in this folder. Subfolders were already handled above.
+            // Each failing copy records its message and the loop goes on with the next file; a
+            // failure to list the files records one message. Subfolders were already handled above.
             try
             {
                 //Copy files
@@ -220,8 +220,15 @@ namespace Sharp.Utilities
                         continue;
 
                     // Existing files in the target are overwritten.
-                    File.Copy(filePath,
-                        Path.Combine(TargetDirectory, Path.GetFileName(filePath)), true);
+                    try
+                    {
+                        File.Copy(filePath,
+                            Path.Combine(TargetDirectory, Path.GetFileName(filePath)), true);
+                    }
+                    catch (Exception ex)
+                    {
+                        Errors.Add(ex.Message);
+                    }
                 }
             }
             catch (Exception ex)
