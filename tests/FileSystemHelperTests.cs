@@ -26,7 +26,8 @@ namespace Sharp.Tests
             IntPtr small = FileSystemHelper.GetTypeIconHandle("log", false);
             Assert.NotEqual(IntPtr.Zero, small);
             Assert.Equal(small, FileSystemHelper.GetTypeIconHandle("log", false));
-            Assert.Equal(small, (IntPtr)ShellIcons.SmallImages["anything.log"]);
+            Assert.Equal(small, (IntPtr)ShellIcons.SmallImages[".log"]);
+            Assert.Equal(small, FileSystemHelper.GetIconForFile(Path.Combine("other", "file.log"), true, false).Handle);
             Assert.NotEqual(small, FileSystemHelper.GetTypeIconHandle("log", true));
         }
 

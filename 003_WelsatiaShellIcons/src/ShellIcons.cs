@@ -29,14 +29,27 @@ public static class ShellIcons
 
 	public static System.Drawing.Bitmap GetBitmapForFile(String FilePath, bool UseExtension, bool LargeIcon)
 	{
-		Icon icon = GetIconForFile(FilePath, UseExtension, LargeIcon);
-		return icon.ToBitmap() ;
+		// The bitmap is a copy, so the icon is released here; a cached handle stays alive.
+		using (Icon icon = GetIconForFile(FilePath, UseExtension, LargeIcon))
+		{
+			return icon.ToBitmap() ;
+		}
 	}
 
 
 	public static System.Drawing.Icon GetIconForFile(String FilePath, bool UseExtension, bool LargeIcon)
 	{
-		return Icon.FromHandle(GetIconHandleForFile(FilePath, UseExtension, LargeIcon));
+		IntPtr iconHandle = GetIconHandleForFile(FilePath, UseExtension, LargeIcon);
+		Icon icon = Icon.FromHandle(iconHandle);
+		if (CachImages)
+		{
+			return icon;
+		}
+		// Without the cache nothing else holds the shell's handle, so a copy that owns its own
+		// handle is returned and the shell's is destroyed.
+		Icon copy = (Icon)icon.Clone();
+		Win32.User32.DestroyIcon(iconHandle);
+		return copy;
 	}
 
 	/// <summary>
@@ -46,11 +59,14 @@ public static class ShellIcons
 	public static IntPtr GetIconHandleForFile(String FilePath, bool UseExtension, bool LargeIcon)
 	{
 		IntPtr iconHandle = IntPtr.Zero;
+		// The cache key is what the shell is asked for: the extension when the icon is looked up
+		// by extension, so files of one type share one entry.
+		string key = UseExtension ? Path.GetExtension(FilePath) : FilePath;
 
 		if (CachImages)
 		{
 			// A cached zero handle counts as a miss, so the shell is asked again.
-			iconHandle = GetIconFromCach(FilePath, LargeIcon);
+			iconHandle = GetIconFromCach(key, LargeIcon);
 			if (iconHandle != IntPtr.Zero)
 			{
 				return iconHandle;
@@ -61,9 +77,7 @@ public static class ShellIcons
 
 		if (CachImages)
 		{
-			// The cache key is the full path as passed, even when the icon was looked up by
-			// extension, so two files with the same extension get separate entries.
-			AddIconToCach(FilePath, LargeIcon, iconHandle);
+			AddIconToCach(key, LargeIcon, iconHandle);
 		}
 
 		return iconHandle;
