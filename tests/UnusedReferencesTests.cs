@@ -57,6 +57,18 @@ namespace Sharp.Tests
             Assert.Equal("/out/App.dll", project.GetAssemblyPath(ConfigurationOf("OutputPath", "/out")));
             Assert.Equal("/work/solution/bin/App.dll", project.GetAssemblyPath(ConfigurationOf("OutputPath", @"..\bin\")));
             Assert.Equal(@"/work/solution/App\bin\Debug\App.dll", project.GetAssemblyPath(ConfigurationOf("OutputPath", @"bin\Debug\")));
+            Assert.Equal(@"/work/solution/App\bin\App.dll", project.GetAssemblyPath(ConfigurationOf("OutputPath", "bin")));
+
+            var configuration = new Mock<Configuration>();
+            configuration.As<VSLangProj.ProjectConfigurationProperties>().Setup(c => c.OutputPath).Returns("/out/");
+            Assert.Equal("/out/App.dll", project.GetAssemblyPath(configuration.Object));
+        }
+
+        [Fact]
+        public void ConvertToAbsoluteKeepsTheWholeUri()
+        {
+            Assert.Equal("http://host/a/c?q=1", Helper.ConvertToAbsolute("http://host/a/b", "c?q=1"));
+            Assert.Equal("/work/my solution/bin/", Helper.ConvertToAbsolute("/work/my solution/App/App.csproj", "../bin/"));
         }
 
         [Fact]

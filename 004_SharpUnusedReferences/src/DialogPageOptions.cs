@@ -41,16 +41,15 @@ namespace Sharp.UnusedReferences
 		#region DialogPage Overrides
 
 		/// <summary>
-		/// The stored values are copied into the control before base loading runs. The control
-		/// therefore shows the values held before this load.
+		/// Base loading runs first, so the control shows the stored values.
 		/// </summary>
 		public override void LoadSettingsFromStorage()
 		{
+			base.LoadSettingsFromStorage();
+
 			UserControlOptionsInstance.ScopeType = ScopeType;
 			
 			UserControlOptionsInstance.ScanOnOpeningSolution = ScanOnOpeningSolution;
-
-			base.LoadSettingsFromStorage();
 		}
 
 		/// <summary>

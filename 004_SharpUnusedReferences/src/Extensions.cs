@@ -23,8 +23,9 @@ namespace Sharp.UnusedReferences
             // source about where the assembly is physically stored on the disk
             if (ConfigurationInstance is VSLangProj.ProjectConfigurationProperties)
             {
-                // use VSLangProj.ProjectConfigurationPropertiesClass here
-                return ((VSLangProj.ProjectConfigurationProperties)ConfigurationInstance).OutputPath;
+                // use VSLangProj.ProjectConfigurationPropertiesClass here; its OutputPath is the
+                // output folder, relative to the project's folder unless rooted
+                return Path.Combine(Path.GetDirectoryName(ProjectInstance.FullName), ((VSLangProj.ProjectConfigurationProperties)ConfigurationInstance).OutputPath, GetOutputFileName(ProjectInstance, ConfigurationInstance));
             }
             // if VSLangProj.ProjectConfigurationPropertiesClass is not available next
             // try to determine the path of the assembly as accurate as possible
@@ -79,7 +80,7 @@ namespace Sharp.UnusedReferences
                 return Path.Combine(Helper.ConvertToAbsolute(ProjectInstance.FullName, strAssemblyPath), strAssemblyFileName);
             }
             // finally return a path for dynamic language projects (OutputPath = bin and no actual project-file set up)
-            return string.Format(@"{0}\{1}{2}", Path.GetDirectoryName(ProjectInstance.FullName), outputPathProperty.Value, strAssemblyFileName);
+            return string.Format(@"{0}\{1}\{2}", Path.GetDirectoryName(ProjectInstance.FullName), strAssemblyPath.TrimEnd('\\', '/'), strAssemblyFileName);
         }
 
          /// <summary>  Gets the property with the given name, or null if there is none.*/ . </summary>
@@ -162,7 +163,7 @@ namespace Sharp.UnusedReferences
                 foreach (AssemblyName assmNameItem in GetReferencedAssemblies(ProjectInstance, configuration, ScanExcludedAssemblies))
                 {
                     // avoid adding the assemblies twice
-                    if (!assemblyNameAssembliesList.Contains(assmNameItem))
+                    if (!assemblyNameAssembliesList.ContainsEx(assmNameItem))
                     {
                         assemblyNameAssembliesList.Add(assmNameItem);
                     }

@@ -84,11 +84,12 @@ namespace Sharp.UnusedReferences
                 }
             }
             finally {
-                // The HDC must be released before the bitmap is used by AddStrip; the Graphics
-                // object itself is never disposed.
+                // The HDC must be released and the Graphics disposed before the bitmap is used by
+                // AddStrip.
                 if(graphics != null && hdc != IntPtr.Zero) {
                     graphics.ReleaseHdc(hdc);
                 }
+                graphics.Dispose();
             }
             ImageList imageList = new ImageList();
             imageList.ColorDepth = ColorDepth.Depth24Bit;
@@ -124,13 +125,13 @@ namespace Sharp.UnusedReferences
         }
 
         /// <summary>
-        /// Converts a relative URI to a full URI
+        /// Converts a relative URI to a full URI; a file URI comes back as its local path
         /// </summary>
         public static String ConvertToAbsolute(String BaseUri, String RelativeUri) {
             Uri uriBase = new Uri(BaseUri);
 
             Uri uri = new Uri(uriBase, RelativeUri);
-            return uri.AbsolutePath;
+            return uri.IsFile ? uri.LocalPath : uri.AbsoluteUri;
         }
     }
 }

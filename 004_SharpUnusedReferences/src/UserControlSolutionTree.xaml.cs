@@ -126,12 +126,14 @@ namespace Sharp.UnusedReferences
             {
                 //update child items
                 item.BeginUpdate();
+                bool? previousState = item.IsChecked;
                 item.IsChecked = Parent.IsChecked;
 
-                // Setting IsChecked inside BeginUpdate/EndUpdate still goes through this counter
-                // explicitly, so a cascade from a project or folder keeps
+                // Setting IsChecked inside BeginUpdate/EndUpdate raises no event, so a child whose
+                // state changed goes through this counter explicitly; that keeps
                 // NumberOfCheckedReferences in step with the leaves.
-                UpdateCheckStatus(item);
+                if (item.IsChecked != previousState)
+                    UpdateCheckStatus(item);
 
                 //NOTE: RECURSIVE CALL
                 CheckChildren(item);
