@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using Sharp.AssemblyUtilities;
@@ -25,10 +27,55 @@ namespace Sharp.Tests
             Assert.Contains("AttrBase", used);
             Assert.Contains("Calc", used);
             Assert.Contains("CalcBase", used);
+            Assert.Contains("InnerBase", used);
             Assert.Contains("mscorlib", used);
 
             // The first loader's domain is unloaded; a new loader scans again.
             Assert.Equal(used.OrderBy(n => n), ScanNames().OrderBy(n => n));
+        }
+
+        [Fact]
+        public void UsedAssembliesLeavesOutTheScanExcludedAndGACAssemblies()
+        {
+            string path = typeof(Sharp.Utilities.FileSystemHelper).Assembly.Location;
+            AssemblyName shellIcons = typeof(Welsatia.ShellIcons.ShellIcons).Assembly.GetName();
+            using (var all = new AssemblyIsolatedLoader(path, true, false, true, new AssemblyName[0]))
+            using (var some = new AssemblyIsolatedLoader(path, true, true, true, new[] { shellIcons }))
+            {
+                Assert.Contains("System.Drawing", all.UsedAssemblies.Select(a => a.Name));
+                Assert.Contains("Welsatia.ShellIcons", all.UsedAssemblies.Select(a => a.Name));
+                Assert.DoesNotContain("System.Drawing", some.UsedAssemblies.Select(a => a.Name));
+                Assert.DoesNotContain("Welsatia.ShellIcons", some.UsedAssemblies.Select(a => a.Name));
+            }
+        }
+
+        /// <summary>
+        /// ToolsLibrary.dll and NotAnAssembly.dll, a text file, in the folder of the loader's
+        /// assembly, where its resolve handler looks.
+        /// </summary>
+        private static readonly Lazy<string> ToolsFolder = new Lazy<string>(() =>
+        {
+            string tools = Path.GetDirectoryName(typeof(AssemblyIsolatedLoader).Assembly.Location);
+            File.WriteAllText(Path.Combine(tools, "NotAnAssembly.dll"), "not an assembly");
+            Compiled.Library(tools, "ToolsLibrary", "namespace ToolsLibrary { public class Base {} }");
+            return tools;
+        });
+
+        [Fact]
+        public void AReflectionOnlyResolveGetsAReflectionOnlyAssemblyAfterAnotherFailed()
+        {
+            string compiled = Compiled.NewDirectory();
+            Compiled.Library(compiled, "NotAnAssembly", "namespace NotAnAssembly { public class Base {} }");
+            string broken = Compiled.Library(compiled, "Broken", "namespace Broken { public class B : NotAnAssembly.Base {} }", "NotAnAssembly");
+            File.Delete(Path.Combine(compiled, "NotAnAssembly.dll"));
+            string derived = Compiled.Library(compiled, "Derived", "namespace Derived { public class D : ToolsLibrary.Base {} }",
+                Path.Combine(ToolsFolder.Value, "ToolsLibrary"));
+            using (new AssemblyIsolatedLoader(Compiled.ScannedAssembly.Value, true, false, true, new AssemblyName[0]))
+            {
+                // The handler finds NotAnAssembly only as the text file, which fails to load.
+                Assert.ThrowsAny<Exception>(() => Assembly.ReflectionOnlyLoadFrom(broken).GetType("Broken.B", true));
+                Assert.True(Assembly.ReflectionOnlyLoadFrom(derived).GetType("Derived.D", true).BaseType.Assembly.ReflectionOnly);
+            }
         }
 
         [Fact]

@@ -35,7 +35,8 @@ namespace Sharp.Tests
         /// <summary>
         /// Main.dll uses Attr.dll only through an attribute and Calc.dll only through a method
         /// call; AttrBase.dll and CalcBase.dll hold their base classes, so a scan reaches them
-        /// only through that attribute and that call.
+        /// only through that attribute and that call. InnerBase.dll holds the base class of a
+        /// type nested in Calc.dll, reached only through a typeof of that nested type.
         /// </summary>
         public static readonly Lazy<string> ScannedAssembly = new Lazy<string>(() =>
         {
@@ -43,9 +44,11 @@ namespace Sharp.Tests
             Library(directory, "AttrBase", "namespace AttrBase { public class BaseMarkAttribute : System.Attribute {} }");
             Library(directory, "Attr", "namespace Attr { public class MarkAttribute : AttrBase.BaseMarkAttribute {} }", "AttrBase");
             Library(directory, "CalcBase", "namespace CalcBase { public class Root {} }");
-            Library(directory, "Calc", "namespace Calc { public class Ops : CalcBase.Root { public static int Twice(int x) { return 2 * x; } } }", "CalcBase");
-            return Library(directory, "Main", "namespace Main { [Attr.Mark] public class Marked {} public class Caller { public int Run() { return Calc.Ops.Twice(21); } } }",
-                "Attr", "AttrBase", "Calc", "CalcBase");
+            Library(directory, "InnerBase", "namespace InnerBase { public class Root {} }");
+            Library(directory, "Calc", "namespace Calc { public class Ops : CalcBase.Root { public static int Twice(int x) { return 2 * x; } } " +
+                "public class Box { public class Inner : InnerBase.Root {} } }", "CalcBase", "InnerBase");
+            return Library(directory, "Main", "namespace Main { [Attr.Mark] public class Marked {} public class Caller { public int Run() { return Calc.Ops.Twice(21); } " +
+                "public System.Type Kind() { return typeof(Calc.Box.Inner); } } }", "Attr", "AttrBase", "Calc", "CalcBase", "InnerBase");
         });
     }
 }

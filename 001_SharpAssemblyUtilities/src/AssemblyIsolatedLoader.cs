@@ -25,6 +25,7 @@ namespace Sharp.AssemblyUtilities
         private bool excludeGACAssemblies;
         private string assemblyPath;
         private string applicationBase;
+        private AssemblyName[] scanExcludedAssemblies;
         private AppDomain domain;
         
         public AssemblyIsolatedLoader(string AssemblyPath, bool ExcludeFrameworkAssemblies, bool ExcludeGACAssemblies, bool TreatMultiVersionAssembliesAsOneAssembly, AssemblyName[] ScanExcludedAssemblies)
@@ -34,6 +35,7 @@ namespace Sharp.AssemblyUtilities
             this.stringDomainName = AssemblyPath;
             this.ExcludeFrameworkAssemblies = ExcludeFrameworkAssemblies;
             this.ExcludeGACAssemblies = ExcludeGACAssemblies;
+            this.scanExcludedAssemblies = ScanExcludedAssemblies;
             this.ApplicationBase = Path.GetDirectoryName(AssemblyPath);
             this.TreatMultiVersionAssembliesAsOneAssembly = TreatMultiVersionAssembliesAsOneAssembly;
             Initialize();
@@ -42,19 +44,21 @@ namespace Sharp.AssemblyUtilities
         /// <summary>
         /// Handles resolve events for both domains: first by display name, then by simple name from
         /// this tool's own directory. When neither finds it, it answers null, so the next handler
-        /// (the scanner's, which probes the inspected file's directory) gets its turn.
+        /// (the scanner's, which probes the inspected file's directory) gets its turn. A request
+        /// from a reflection-only assembly is answered with a reflection-only load.
         /// </summary>
         private Assembly AssemblyResolveHandler(object sender, ResolveEventArgs args)
         {
             //This will recursively raise AssemblyResolve event again, so:
             WireUnwireEventsHandlers(false);
 
+            bool reflectionOnly = args.RequestingAssembly != null && args.RequestingAssembly.ReflectionOnly;
             Assembly assembly = null;
             try
             {
                 // Assembly.Load can raise AssemblyResolve again; with the handlers unwired, a
                 // missing assembly throws here instead of recursing.
-                assembly = Assembly.Load(args.Name);
+                assembly = reflectionOnly ? Assembly.ReflectionOnlyLoad(args.Name) : Assembly.Load(args.Name);
                 if (assembly != null)
                 {
                     WireUnwireEventsHandlers(true);
@@ -67,9 +71,15 @@ namespace Sharp.AssemblyUtilities
 
             //If it fails loading it, try to load it from the directory of this application:
             string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\" + args.Name.Split(',')[0].Trim() + ".dll";
-            assembly = File.Exists(path) ? Assembly.LoadFrom(path) : null;
-
-            WireUnwireEventsHandlers(true);
+            try
+            {
+                assembly = File.Exists(path) ? (reflectionOnly ? Assembly.ReflectionOnlyLoadFrom(path) : Assembly.LoadFrom(path)) : null;
+            }
+            finally
+            {
+                // Wired again even when that file fails to load, so later resolves are still handled.
+                WireUnwireEventsHandlers(true);
+            }
 
             return assembly;
 
@@ -107,6 +117,8 @@ namespace Sharp.AssemblyUtilities
         }
         /// <summary>
         /// Computed on the first read in the other domain and cached; later reads do not rescan.
+        /// The scan-excluded assemblies and, with ExcludeGACAssemblies, those from the GAC are
+        /// left out.
         /// </summary>
         public AssemblyName[] UsedAssemblies
         {
@@ -114,7 +126,7 @@ namespace Sharp.AssemblyUtilities
             {
                 if (this.AssemblyNamesUsed == null)
                 {
-                    this.AssemblyNamesUsed = Loader.GetUsedAssemblies(AssemblyPath);
+                    this.AssemblyNamesUsed = Loader.GetUsedAssemblies(AssemblyPath, ExcludeGACAssemblies, scanExcludedAssemblies);
                 }
                 return AssemblyNamesUsed;
             }

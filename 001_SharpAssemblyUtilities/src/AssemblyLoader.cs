@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using System.IO;
 
@@ -27,11 +28,30 @@ namespace Sharp.AssemblyUtilities
             set { applicationBase = value; }
         }
 
-        internal AssemblyName[] GetUsedAssemblies(String path)
+        /// <summary>
+        /// Leaves out the names in ScanExcludedAssemblies, compared by full name, and, with
+        /// ExcludeGACAssemblies, the assemblies that load from the GAC.
+        /// </summary>
+        internal AssemblyName[] GetUsedAssemblies(String path, bool ExcludeGACAssemblies, AssemblyName[] ScanExcludedAssemblies)
         {
             UsedReferencesScanner scanner = new UsedReferencesScanner(path);
             scanner.Scan();
-            return scanner.UsedReferences;
+            return scanner.UsedReferences.Where(Name => !ScanExcludedAssemblies.Any(Excluded => Excluded.FullName == Name.FullName) && !(ExcludeGACAssemblies && IsGACAssembly(Name))).ToArray();
+        }
+
+        /// <summary>
+        /// False for an assembly that cannot be loaded at all.
+        /// </summary>
+        private static bool IsGACAssembly(AssemblyName Name)
+        {
+            try
+            {
+                return Assembly.ReflectionOnlyLoad(Name.FullName).GlobalAssemblyCache;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
         [Obsolete("obsolete", false)]

@@ -201,9 +201,9 @@ namespace Sharp.AssemblyUtilities
 
         private void Scan(MemberInfo MemberInfoInstance)
         {
-            // Nested types come back from GetMembers as TypeInfo and are routed to the type
-            // overload, which keeps its own dedupe.
-            if (MemberInfoInstance.MemberType == MemberTypes.TypeInfo)
+            // Types, nested ones included, are routed to the type overload, which keeps its own
+            // dedupe.
+            if (MemberInfoInstance.MemberType == MemberTypes.TypeInfo || MemberInfoInstance.MemberType == MemberTypes.NestedType)
             {
                 Scan((Type)MemberInfoInstance);
             }
@@ -259,24 +259,30 @@ namespace Sharp.AssemblyUtilities
                 Scan(body);
             
                 // IL reading failures are swallowed so one unreadable body cannot abort the whole
-                // scan; operands gathered before the failure are still kept.
+                // scan; a failure while scanning one operand skips only that operand.
                 try
                 {
                     MethodBodyReader reader = new MethodBodyReader(MethodBaseInstance);
                     foreach (ILInstruction i in reader.instructions)
                     {
-                        if (i.Operand != null)
+                        try
                         {
-                            if (i.Operand is MemberInfo)
+                            if (i.Operand != null)
                             {
-                                Scan((MemberInfo)i.Operand);
+                                if (i.Operand is MemberInfo)
+                                {
+                                    Scan((MemberInfo)i.Operand);
+                                }
+                                else
+                                {
+                                    // Non-member operands (strings, numbers, signatures) are scanned
+                                    // by their runtime type, which only records that type's assembly.
+                                    Scan(i.Operand.GetType()); //Because of some instructions
+                                }
                             }
-                            else
-                            {
-                                // Non-member operands (strings, numbers, signatures) are scanned
-                                // by their runtime type, which only records that type's assembly.
-                                Scan(i.Operand.GetType()); //Because of some instructions
-                            }
+                        }
+                        catch
+                        {
                         }
                     }
                 }
@@ -347,11 +353,13 @@ namespace Sharp.AssemblyUtilities
         /// </summary>
         private void ScanEssentials(Type TypeInstance)
         {
-            if (ListOfScannedEssentials.ContainsKey(TypeInstance.FullName))
+            // GetUniqueName, unlike FullName, is never null, even for a type built on generic
+            // parameters.
+            if (ListOfScannedEssentials.ContainsKey(TypeInstance.GetUniqueName()))
             {
                 return;
             }
-            ListOfScannedEssentials.Add(TypeInstance.FullName, null);
+            ListOfScannedEssentials.Add(TypeInstance.GetUniqueName(), null);
 
             MemberInfo[] members = TypeInstance.GetMembers(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
             foreach (MemberInfo InfoInstance in members)
