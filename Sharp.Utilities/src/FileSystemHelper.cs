@@ -53,7 +53,7 @@ namespace Sharp.Utilities
             // extension without touching the disk. The extension is expected without a leading
             // dot: "txt" gives "AnyThing.txt".
             return ShellIcons.GetIconHandleForFile(
-                String.Format("AnyThing.{0}", new object[] { Extension }),
+                String.Format("AnyThing.{0}", Extension),
                 true, LargeIcon);
         }
 
@@ -63,7 +63,7 @@ namespace Sharp.Utilities
         public static Icon GetTypeIcon(string Extension, bool LargeIcon)
         {
             return ShellIcons.GetIconForFile(
-                String.Format("AnyThing.{0}", new object[] { Extension }),
+                String.Format("AnyThing.{0}", Extension),
                 true, LargeIcon);
         }
 
@@ -73,7 +73,7 @@ namespace Sharp.Utilities
         public static Bitmap GetTypeBitmap(string Extension, bool LargeIcon)
         {
             return ShellIcons.GetBitmapForFile(
-                String.Format("AnyThing.{0}", new object[] { Extension }),
+                String.Format("AnyThing.{0}", Extension),
                 true, LargeIcon);
         }
 
@@ -83,7 +83,7 @@ namespace Sharp.Utilities
         public static Image GetTypeImage(string Extension, bool LargeIcon)
         {
             return ShellIcons.GetImageForFile(
-                String.Format("AnyThing.{0}", new object[] { Extension }),
+                String.Format("AnyThing.{0}", Extension),
                 true, LargeIcon);
         }
 
