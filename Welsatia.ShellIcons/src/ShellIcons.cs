@@ -173,7 +173,7 @@ public static class ShellIcons
 		Win32.Structs.SHFILEINFO fileInfo = new Win32.Structs.SHFILEINFO();
 
 		// Get flags for Win32 API call
-		int attribs = 128;	// FILE_ATTRIBUTE_NORMAL
+		int attribs = (int)FileAttributes.Normal;
 		Win32.Enums.FileInfoFlags flags = Win32.Enums.FileInfoFlags.SHGFI_ICON;
 
 
@@ -191,7 +191,7 @@ public static class ShellIcons
 			{			
 				// An empty extension (such as a path with no dot) is looked up with the directory
 				// attribute.
-				attribs = 16;	// FILE_ATTRIBUTE_DIRECTORY
+				attribs = (int)FileAttributes.Directory;
 			}
 		}
 
