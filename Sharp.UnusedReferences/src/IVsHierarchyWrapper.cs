@@ -23,7 +23,7 @@ namespace Sharp.UnusedReferences
         /// Child wrappers are built lazily on the first read of Children and cached, so later reads
         /// do not see nodes added to the hierarchy after that.
         /// </summary>
-        private System.Collections.Generic.List<IVsHierarchyWrapper> ListIVsHierarchyChildrenChildren;
+        private System.Collections.Generic.List<IVsHierarchyWrapper> ListIVsHierarchyChildren;
         /// <summary>
         /// Set by the private constructor for enumerated children; otherwise it is built on demand
         /// from ParentId.
@@ -129,14 +129,14 @@ namespace Sharp.UnusedReferences
             {
                 // Enumeration runs only once per wrapper; the list is sorted again on every read,
                 // using CompareTo.
-                if (ListIVsHierarchyChildrenChildren == null)
+                if (ListIVsHierarchyChildren == null)
                 {
-                    ListIVsHierarchyChildrenChildren = new System.Collections.Generic.List<IVsHierarchyWrapper>();
+                    ListIVsHierarchyChildren = new System.Collections.Generic.List<IVsHierarchyWrapper>();
                     this.EnumHierarchyItems(this.Hierarchy, this.ItemId, 0, false);
 
                 }
-                this.ListIVsHierarchyChildrenChildren.Sort();
-                return ListIVsHierarchyChildrenChildren;
+                this.ListIVsHierarchyChildren.Sort();
+                return ListIVsHierarchyChildren;
             }
         }
 
@@ -155,7 +155,7 @@ namespace Sharp.UnusedReferences
         {
             get
             {
-                IVsHierarchyWrapper CHirObject = null;
+                IVsHierarchyWrapper child = null;
                 // FirstChild may come back as int, uint or another integer type, so GetItemId
                 // normalises it; anything it cannot read becomes NIL and yields null.
                 uint childId = GetItemId(this.GetProperty(__VSHPROPID.VSHPROPID_FirstChild));
@@ -163,9 +163,9 @@ namespace Sharp.UnusedReferences
                 {
                     // The child gets this wrapper as its parent directly, so Parent never has to
                     // query the hierarchy for it.
-                    CHirObject = new IVsHierarchyWrapper(this.Hierarchy, childId, this);
+                    child = new IVsHierarchyWrapper(this.Hierarchy, childId, this);
                 }
-                return CHirObject;
+                return child;
             }
         }
 
@@ -258,9 +258,9 @@ namespace Sharp.UnusedReferences
         {
             get
             {
-                // A project whose DTE kind equals this GUID is treated as a folder node; CompareTo
+                // A solution folder, which DTE lists as a project, is a folder node; CompareTo
                 // uses this to place folders before other items.
-                return this.IsProject && (this.ToProject().Kind == "{66A26720-8FB5-11D2-AA7E-00C04F688DDE}");
+                return this.IsProject && (this.ToProject().Kind == EnvDTE80.ProjectKinds.vsProjectKindSolutionFolder);
             }
         }
 
@@ -307,9 +307,8 @@ namespace Sharp.UnusedReferences
         {
             get
             {
-                // Both the caption and the type GUID must match. ToString("B") gives lowercase
-                // braced text, which is why the literal is lowercased before comparing.
-                return (this.Caption == "References") && (this.TypeGuid.ToString("B") == "{6BB5F8F0-4483-11D3-8BCF-00C04F8EC28C}".ToLower());
+                // Both the caption and the type GUID, a virtual folder's, must match.
+                return (this.Caption == "References") && (this.TypeGuid == VSConstants.GUID_ItemType_VirtualFolder);
             }
         }
 
@@ -318,8 +317,7 @@ namespace Sharp.UnusedReferences
         {
             get
             {
-                // 0xfffffffe is the item id the hierarchy uses for its root node.
-                return this.ItemId == 0xfffffffe;
+                return this.ItemId == VSConstants.VSITEMID_ROOT;
             }
         }
 
@@ -429,7 +427,7 @@ namespace Sharp.UnusedReferences
                 {
                     // A parent built here gets no parent of its own; it resolves it lazily the
                     // same way.
-                    this.ParentInstance = new IVsHierarchyWrapper(this.Hierarchy, (uint)this.ParentId);
+                    this.ParentInstance = new IVsHierarchyWrapper(this.Hierarchy, this.ParentId);
                 }
                 // return the object containing the properties of the item's parents
                 return this.ParentInstance;
@@ -601,9 +599,9 @@ namespace Sharp.UnusedReferences
                 uint itemId = GetItemId(pvar);
                 // Siblings are walked until the NIL id; a failed sibling query ends the walk early
                 // and keeps the children collected so far.
-                while (itemId != (uint) VSConstants.VSITEMID.Nil)
+                while (itemId != VSConstants.VSITEMID_NIL)
                 {
-                    this.ListIVsHierarchyChildrenChildren.Add(new IVsHierarchyWrapper(hierarchy, itemId, this));
+                    this.ListIVsHierarchyChildren.Add(new IVsHierarchyWrapper(hierarchy, itemId, this));
 
                     // The sibling property must match the one used for the first child, otherwise
                     // visible and hidden nodes would be mixed in one list.
