@@ -9,13 +9,13 @@ namespace Sharp.UnusedReferences
     using System.IO;
 
     /// <summary>
-    /// Define addiotnals for System.Collections.Generic.List"T"
+    /// Defines additions for System.Collections.Generic.List"T"
     /// 
     /// </summary>
     internal static class Extensions
     {
 
-        /// <summary>  Gets extensions for compilation assembly path storage.*/ . </summary>
+        /// <summary>  Gets extensions for compilation assembly path storage. </summary>
         public static String GetAssemblyPath(this Project ProjectInstance, Configuration ConfigurationInstance)
         {
             // use the VSLangProj.ProjectConfigurationPropertiesClass is configuration supports it
@@ -83,7 +83,7 @@ namespace Sharp.UnusedReferences
             return string.Format(@"{0}\{1}\{2}", Path.GetDirectoryName(ProjectInstance.FullName), strAssemblyPath.TrimEnd('\\', '/'), strAssemblyFileName);
         }
 
-         /// <summary>  Gets the property with the given name, or null if there is none.*/ . </summary>
+         /// <summary>  Gets the property with the given name, or null if there is none. </summary>
        public static EnvDTE.Property ItemByName(this EnvDTE.Properties PropertiesInstance, String Name)
         {
             // Names are compared with ordinal case-sensitive equality, and the first match wins.
@@ -97,7 +97,7 @@ namespace Sharp.UnusedReferences
             return null;
         }
 
-        /// <summary>  Gets extensions for output file name storage.*/ . </summary>
+        /// <summary>  Gets extensions for output file name storage. </summary>
         public static string GetOutputFileName(this EnvDTE.Project ProjectInstance, EnvDTE.Configuration ConfigurationInstance)
         {
             // try if the project has a property called OutputFileName
@@ -133,7 +133,7 @@ namespace Sharp.UnusedReferences
             return Convert.ToString(outputFilenamePropertyProperty.Value);
         }
 
-        /// <summary>  Gets extensions for referenced assemblies as Assemblies storage.*/ . </summary>
+        /// <summary>  Gets extensions for referenced assemblies as Assemblies storage. </summary>
         public static AssemblyName[] GetReferencedAssemblies(this EnvDTE.Project ProjectInstance, EnvDTE.Configuration ConfigurationInstance, AssemblyName[] ScanExcludedAssemblies)
         {
             // get the path to the output assembly
@@ -150,7 +150,7 @@ namespace Sharp.UnusedReferences
             }
         }
 
-        /// <summary>  Gets extensions for referenced assemblies als Assemblies storage.*/ . </summary>
+        /// <summary>  Gets extensions for referenced assemblies as Assemblies storage. </summary>
         public static AssemblyName[] GetReferencedAssemblies(this EnvDTE.Project ProjectInstance, AssemblyName[] ScanExcludedAssemblies)
         {
             // create a list for Assemblies
@@ -172,7 +172,7 @@ namespace Sharp.UnusedReferences
             return assemblyNameAssembliesList.ToArray();
         }
 
-        /// <summary>  Gets extensions for referenced assemblies as Strings storage.*/ . </summary>
+        /// <summary>  Gets extensions for referenced assemblies as Strings storage. </summary>
         public static string[] GetReferencedAssembliesAsStrings(this EnvDTE.Project ProjectInstance, EnvDTE.Configuration ConfigurationInstance, AssemblyName[] ScanExcludedAssemblies)
         {
             // create a list for the assemblies as strings
@@ -186,7 +186,7 @@ namespace Sharp.UnusedReferences
             return assemblyNameList.ToArray();
         }
 
-        /// <summary>  Gets extensions for referenced assemblies as Strings storage.*/ . </summary>
+        /// <summary>  Gets extensions for referenced assemblies as Strings storage. </summary>
         public static string[] GetReferencedAssembliesAsStrings(this EnvDTE.Project ProjectInstance, AssemblyName[] ScanExcludedAssemblies)
         {
             // create a list for the assemblies as strings
@@ -210,7 +210,7 @@ namespace Sharp.UnusedReferences
 
         /// <summary> Gets a list of the assemblies and their names. </summary>
         /// <param name="list">System.Collections.Generic.List"T"</param>
-        /// <param name="Name">The name of the assembly to query */ . </param>
+        /// <param name="Name">The name of the assembly to query </param>
         /// <returns>True on success, False otherwise.</returns>
         public static bool ContainsEx(this System.Collections.Generic.List<AssemblyName> list, AssemblyName Name)
         {
@@ -227,9 +227,9 @@ namespace Sharp.UnusedReferences
             return false;
         }
 
-        /// <summary> Containses the extended value.</summary>
+        /// <summary> Tells whether the list holds the reference node's name.</summary>
         /// <param name="list">System.Collections.Generic.List"T"</param>
-        /// <param name="Rf">The Rf.</param>
+        /// <param name="Rf">The reference node.</param>
         /// <returns>True on success, False otherwise.</returns>
         public static bool ContainsEx(this System.Collections.Generic.List<AssemblyName> list, IVsHierarchyWrapper Rf)
         {
@@ -246,9 +246,9 @@ namespace Sharp.UnusedReferences
             return false;
         }
 
-        /// <summary> Containses the extended value.</summary>
+        /// <summary> Tells whether the list holds the reference node's name.</summary>
         /// <param name="list">System.Collections.Generic.List"T"</param>
-        /// <param name="Rf">The Rf.</param>
+        /// <param name="Rf">The reference node.</param>
         /// <returns>True on success, False otherwise.</returns>
         public static bool ContainsEx(this System.Collections.Generic.List<string> list, IVsHierarchyWrapper Rf)
         {
@@ -265,7 +265,7 @@ namespace Sharp.UnusedReferences
             return false;
         }
 
-        /// <summary>  Adds a Range of extended Assemblys to the System.Collections.Generic.List"T". */ . </summary>
+        /// <summary>  Adds a Range of extended Assemblys to the System.Collections.Generic.List"T". </summary>
         public static void AddRangeEx(this System.Collections.Generic.List<AssemblyName> list, System.Collections.Generic.IEnumerable<AssemblyName> collection)
         {
             // loop through all items and --if not already added-- add the item
@@ -282,7 +282,7 @@ namespace Sharp.UnusedReferences
             }
         }
 
-        /// <summary>  Adds a Range of extended Strings System.Collections.Generic.List"T". */ . </summary>
+        /// <summary>  Adds a Range of extended Strings System.Collections.Generic.List"T". </summary>
         public static void AddRangeEx(this System.Collections.Generic.List<string> list, System.Collections.Generic.IEnumerable<String> collection)
         {
             // loop through all items and add the item if it is not already added

@@ -35,7 +35,7 @@ namespace Sharp.UnusedReferences
 
         // properties
         /// <summary>
-        /// Specifies the corresponding IVsHierarchy interface of the item that is specified by itemid*/ . 
+        /// Specifies the corresponding IVsHierarchy interface of the item that is specified by itemid
         /// </summary>
         public Microsoft.VisualStudio.Shell.Interop.IVsHierarchy AccurateHierarchy
         {
@@ -58,7 +58,7 @@ namespace Sharp.UnusedReferences
             }
         }
 
-        /// <summary>Provides a snapshot of aggregate compound project kind. Guids may change over time. */ . </summary>
+        /// <summary>Provides a snapshot of aggregate compound project kind. Guids may change over time. </summary>
         public string[] AggregateProjectTypeGuids
         {
             get
@@ -79,7 +79,7 @@ namespace Sharp.UnusedReferences
             }
         }
 
-        /// <summary> Gets an instance of the Bitmap class for the specified hierarchy item. */ . </summary>
+        /// <summary> Gets an instance of the Bitmap class for the specified hierarchy item. </summary>
         public Bitmap Bitmap
         {
             get
@@ -89,8 +89,8 @@ namespace Sharp.UnusedReferences
         }
 
         /// <summary>
-        /// Provides access to the shell's implementation for the object that can be viewed in the Properties window.*/ 
-        /// /// </summary>
+        /// Provides access to the shell's implementation for the object that can be viewed in the Properties window.
+        /// </summary>
         public object BrowseObject
         {
             get
@@ -110,7 +110,7 @@ namespace Sharp.UnusedReferences
             }
         }
 
-        /// <summary> Specifies the caption of the specified hierarchy item.*/ . </summary>
+        /// <summary> Specifies the caption of the specified hierarchy item. </summary>
         public string Caption
         {
             get
@@ -122,7 +122,7 @@ namespace Sharp.UnusedReferences
             }
         }
 
-        /// <summary> Gets an array of all children of the hierarchy node. */ . </summary>
+        /// <summary> Gets an array of all children of the hierarchy node. </summary>
         public List<IVsHierarchyWrapper> Children 
         {
             get
@@ -150,7 +150,7 @@ namespace Sharp.UnusedReferences
             }
         }
 
-        /// <summary> Gets the first child of the item. */ . </summary>
+        /// <summary> Gets the first child of the item. </summary>
         public IVsHierarchyWrapper FirstChild
         {
             get
@@ -183,7 +183,7 @@ namespace Sharp.UnusedReferences
             }
         }
 
-        /// <summary> />Gets an instance of the Icon class for the specified hierarchy item.</summary>
+        /// <summary>Gets an instance of the Icon class for the specified hierarchy item.</summary>
         public System.Drawing.Icon Icon
         {
             get
@@ -312,7 +312,7 @@ namespace Sharp.UnusedReferences
             }
         }
 
-        /// <summary>  Gets a value indicating whether this instance is root of Visual Studio tree. */ . </summary>
+        /// <summary>  Gets a value indicating whether this instance is root of Visual Studio tree. </summary>
         public bool IsRoot
         {
             get
@@ -321,7 +321,7 @@ namespace Sharp.UnusedReferences
             }
         }
 
-        /// <summary> Specifies the item identifier for the corresponding node in the hierarchy.*/ . </summary>
+        /// <summary> Specifies the item identifier for the corresponding node in the hierarchy. </summary>
         public uint ItemId 
         {
             get
@@ -334,7 +334,7 @@ namespace Sharp.UnusedReferences
             }        
         }
 
-        /// <summary> Gets the name of the object that is specified by the item identifier.*/ . </summary>
+        /// <summary> Gets the name of the object that is specified by the item identifier. </summary>
         public string Name
         {
             get
@@ -343,7 +343,7 @@ namespace Sharp.UnusedReferences
             }
         }
 
-        /// <summary> />Gets an instance of the bitmap class for the specified item in the open project state.</summary>
+        /// <summary>Gets an instance of the bitmap class for the specified item in the open project state.</summary>
         public Bitmap OpenFolderBitmap
         {
             get
@@ -352,7 +352,7 @@ namespace Sharp.UnusedReferences
             }
         }
 
-        /// <summary> />Gets an instance of the Icon class for the specified hierarchy item in the open project state.</summary>
+        /// <summary>Gets an instance of the Icon class for the specified hierarchy item in the open project state.</summary>
         public Icon OpenFolderIcon
         {
             get
@@ -361,7 +361,7 @@ namespace Sharp.UnusedReferences
             }
         }
 
-        /// <summary>  Gets the open folder icon handle.*/ . </summary>
+        /// <summary>  Gets the open folder icon handle. </summary>
         public IntPtr OpenFolderIconHandle
         {
             get
@@ -399,7 +399,7 @@ namespace Sharp.UnusedReferences
             }
         }
 
-        /// <summary>  Gets the index of the icon used when the item is expanded.*/ . </summary>
+        /// <summary>  Gets the index of the icon used when the item is expanded. </summary>
         public int OpenFolderIconIndex
         {
             get
@@ -408,7 +408,7 @@ namespace Sharp.UnusedReferences
             }
         }
 
-        /// <summary>  Gets the index of the hierarchy item's overlay icon in the image list specified by VSHPROPID_IconImgList.*/ . </summary>
+        /// <summary>  Gets the index of the hierarchy item's overlay icon in the image list specified by VSHPROPID_IconImgList. </summary>
         public int OverlayIconIndex
         {
             get
@@ -417,7 +417,7 @@ namespace Sharp.UnusedReferences
             }
         }
 
-        /// <summary>  Gets the structure containing the parent of the item, if any. */ . </summary>
+        /// <summary>  Gets the structure containing the parent of the item, if any. </summary>
         public IVsHierarchyWrapper Parent
         {
             get
@@ -465,7 +465,7 @@ namespace Sharp.UnusedReferences
             }
         }
 
-        /// <summary>  Gets an instance of the System.Guid class for the specified hierarchy project id. */ . </summary>
+        /// <summary>  Gets an instance of the System.Guid class for the specified hierarchy project id. </summary>
         public System.Guid ProjectIDGuid
         {
             get
@@ -477,7 +477,7 @@ namespace Sharp.UnusedReferences
             }
         }
 
-        /// <summary>  Gets the type of specific project or browse object property.*/ . </summary>
+        /// <summary>  Gets the type of specific project or browse object property. </summary>
         public string ProjectType
         {
             get
@@ -486,7 +486,7 @@ namespace Sharp.UnusedReferences
             }
         }
 
-        /// <summary>  Gets the state of the icon image overlay.*/ . </summary>
+        /// <summary>  Gets the state of the icon image overlay. </summary>
         public int StateIconIndex
         {
             get
@@ -495,7 +495,7 @@ namespace Sharp.UnusedReferences
             }
         }
 
-        /// <summary>  Gets an instance of the System.Guid class for the specified hierarchy type id. */ . </summary>
+        /// <summary>  Gets an instance of the System.Guid class for the specified hierarchy type id. </summary>
         public System.Guid TypeGuid
         {
             get
@@ -506,7 +506,7 @@ namespace Sharp.UnusedReferences
             }
         }
 
-        /// <summary>  Gets the type name. */ . </summary>
+        /// <summary>  Gets the type name. </summary>
         public string TypeName
         {
             get
@@ -518,7 +518,7 @@ namespace Sharp.UnusedReferences
             }
         }
 
-        /// <summary>  Gets the assembly's types for it's hierarchy. */ . </summary>
+        /// <summary>  Gets the assembly's types for it's hierarchy. </summary>
         public System.Collections.Generic.List<System.Type> Types
         {
             get
@@ -541,9 +541,9 @@ namespace Sharp.UnusedReferences
         }
 
         // methods
-        /// <summary>  Initializes a new instance of the <see cref="IVsHierarchyWrapper"/> class. */ . </summary>
-        /// <param name="Hierarchy"> instance of hierarchy instance of an item */ . </param>
-        /// <param name="ItemId">item id */ . </param>
+        /// <summary>  Initializes a new instance of the <see cref="IVsHierarchyWrapper"/> class. </summary>
+        /// <param name="Hierarchy"> instance of hierarchy instance of an item </param>
+        /// <param name="ItemId">item id </param>
         public IVsHierarchyWrapper(IVsHierarchy Hierarchy, uint ItemId)
         {
             // sets the properties because this is the root element
@@ -553,10 +553,10 @@ namespace Sharp.UnusedReferences
             this.ItemId = ItemId;
         }
 
-        /// <summary>  Initializes a new instance of the <see cref="IVsHierarchyWrapper"/> class. */ . </summary>
-        /// <param name="Hierarchy"> hierarchy instance of an item */ . </param>
-        /// <param name="ItemId"> item's id */ . </param>
-        /// <param name="Parent"> item's parent instance */ . </param>
+        /// <summary>  Initializes a new instance of the <see cref="IVsHierarchyWrapper"/> class. </summary>
+        /// <param name="Hierarchy"> hierarchy instance of an item </param>
+        /// <param name="ItemId"> item's id </param>
+        /// <param name="Parent"> item's parent instance </param>
         private IVsHierarchyWrapper(IVsHierarchy Hierarchy, uint ItemId, IVsHierarchyWrapper Parent) : this (Hierarchy, ItemId)
         {
             // call the previous constructor with the hierarchy and the itemid to set its properties
@@ -658,7 +658,7 @@ namespace Sharp.UnusedReferences
             return VSConstants.VSITEMID_NIL;
         }
 
-        /// <summary> Gets the given property of the item.*/ . </summary>
+        /// <summary> Gets the given property of the item. </summary>
         private object GetProperty(__VSHPROPID PropertyId)
         {
             object property;
@@ -668,7 +668,7 @@ namespace Sharp.UnusedReferences
             return property;
         }
 
-        /// <summary> Gets the generic parameter T the given property of the item.*/ . </summary>
+        /// <summary> Gets the generic parameter T the given property of the item. </summary>
         private T GetProperty<T>(__VSHPROPID PropertyId) 
         {
             var obj = GetProperty(PropertyId);
@@ -677,7 +677,7 @@ namespace Sharp.UnusedReferences
             return (obj != null ? (T) obj : default(T));
         }
 
-        /// <summary>  Removes this instance. */ . </summary>
+        /// <summary>  Removes this instance. </summary>
         public void Remove()
         {
             if (IsProjectItem)
