@@ -101,36 +101,36 @@ namespace Sharp.UnusedReferences
         public static string GetOutputFileName(this EnvDTE.Project ProjectInstance, EnvDTE.Configuration ConfigurationInstance)
         {
             // try if the project has a property called OutputFileName
-            Property outputFilenamePropertyProperty = ItemByName(ProjectInstance.Properties, "OutputFileName");
+            Property outputFileNameProperty = ItemByName(ProjectInstance.Properties, "OutputFileName");
             // Projects lacking OutputFileName build the name from ItemName and ConfigurationType
             // instead.
-            if (outputFilenamePropertyProperty == null)
+            if (outputFileNameProperty == null)
             {
                 // if OutputFileName is not available, try using ItemName
-                Property strItemNamePropertyProperty = ItemByName(ProjectInstance.Properties, "ItemName");
-                if (strItemNamePropertyProperty == null)
+                Property itemNameProperty = ItemByName(ProjectInstance.Properties, "ItemName");
+                if (itemNameProperty == null)
                 {
                     return String.Empty;
                 }
-                Property outputTypePropertyProperty = ItemByName(ConfigurationInstance.Properties, "ConfigurationType");
-                if (outputTypePropertyProperty == null)
+                Property outputTypeProperty = ItemByName(ConfigurationInstance.Properties, "ConfigurationType");
+                if (outputTypeProperty == null)
                 {
                     return string.Empty;
                 }
                 // create the filename based on the item name and the output type (exe=.exe, library=.dll, staticlibrary=.lib)
                 // if the outputtype does not match, return an empty string
-                switch (Convert.ToInt16(outputTypePropertyProperty.Value))
+                switch (Convert.ToInt16(outputTypeProperty.Value))
                 {
-                    case 1: return String.Format(@"{0}.exe", strItemNamePropertyProperty.Value);
-                    case 2: return String.Format(@"{0}.dll", strItemNamePropertyProperty.Value);
-                    case 4: return String.Format(@"{0}.lib", strItemNamePropertyProperty.Value);
+                    case 1: return String.Format(@"{0}.exe", itemNameProperty.Value);
+                    case 2: return String.Format(@"{0}.dll", itemNameProperty.Value);
+                    case 4: return String.Format(@"{0}.lib", itemNameProperty.Value);
                     default:
                         // if the type cannot be resolved, we cannot get the filename
                         return string.Empty;
                 }
             }
             // return the output file name directly
-            return Convert.ToString(outputFilenamePropertyProperty.Value);
+            return Convert.ToString(outputFileNameProperty.Value);
         }
 
         /// <summary>  Gets extensions for referenced assemblies as Assemblies storage. </summary>
