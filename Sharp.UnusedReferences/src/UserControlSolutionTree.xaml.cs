@@ -35,13 +35,13 @@ namespace Sharp.UnusedReferences
             this.HashtableProjectUsedReferencedAssemblis = HashtableProjectUsedReferencedAssemblis;
             // The solution service object is cast directly to IVsHierarchy so that VSITEMID_ROOT
             // addresses the solution node itself.
-            IVsSolution ivs = ServiceProvider.GlobalProvider.GetService(typeof(SVsSolution)) as IVsSolution;
-            IVsHierarchy riv = (IVsHierarchy)ivs ;
+            IVsSolution solution = ServiceProvider.GlobalProvider.GetService(typeof(SVsSolution)) as IVsSolution;
+            IVsHierarchy solutionHierarchy = (IVsHierarchy)solution;
 
-            IVsHierarchyWrapper iWrapper = new IVsHierarchyWrapper(riv, VSConstants.VSITEMID_ROOT);
-            CheckBoxTreeViewItem firstNode = CreateCheckBoxTreeViewItem(iWrapper);
+            IVsHierarchyWrapper solutionWrapper = new IVsHierarchyWrapper(solutionHierarchy, VSConstants.VSITEMID_ROOT);
+            CheckBoxTreeViewItem firstNode = CreateCheckBoxTreeViewItem(solutionWrapper);
             TreeViewSolutionHierarchy.Items.Add(firstNode);
-            GetHChildren(firstNode, iWrapper);
+            GetHChildren(firstNode, solutionWrapper);
         }
 
         private void button1_Click(object sender, RoutedEventArgs e)
@@ -95,22 +95,22 @@ namespace Sharp.UnusedReferences
                 CheckAlongParents(item);
         }
 
-        private bool ChecIfkReferenceIsUsed(IVsHierarchyWrapper IVsH)
+        private bool CheckIfReferenceIsUsed(IVsHierarchyWrapper IVsH)
         {
             // The lookup key is the full name of the project two levels up (reference ->
             // References folder -> project), so reference nodes must sit directly under their
             // project's References folder.
-            List<AssemblyName> uref=(List<AssemblyName>)HashtableProjectUsedReferencedAssemblis[IVsH.Parent.Parent.ToProject().FullName];
-            return uref.ContainsEx(IVsH);
+            List<AssemblyName> usedReferences = (List<AssemblyName>)HashtableProjectUsedReferencedAssemblis[IVsH.Parent.Parent.ToProject().FullName];
+            return usedReferences.ContainsEx(IVsH);
         }
 
         private bool CheckAddingNode(IVsHierarchyWrapper IVsH)
         {
             // References folders are always added, references only when they are not in the used
             // list, and projects only when the table has an entry for them. That keeps
-            // ChecIfkReferenceIsUsed from looking up a project that has no entry.
+            // CheckIfReferenceIsUsed from looking up a project that has no entry.
             return IVsH.IsReferencesFolder ||
-                (IVsH.IsReference && !ChecIfkReferenceIsUsed(IVsH)) || 
+                (IVsH.IsReference && !CheckIfReferenceIsUsed(IVsH)) || 
                 IVsH.IsProject && HashtableProjectUsedReferencedAssemblis.Contains(IVsH.ToProject().FullName);
         }
 
@@ -268,15 +268,14 @@ namespace Sharp.UnusedReferences
                             CheckBoxTreeViewItem References = (CheckBoxTreeViewItem)Project.Items[0];
                             if (References.IsChecked != false)
                             {
-                                IVsHierarchyWrapper ref1 = (IVsHierarchyWrapper)Project.Tag;
                                 int index = 0;
                                 while (index < References.Items.Count)
                                 {
                                     CheckBoxTreeViewItem item = (CheckBoxTreeViewItem)References.Items[index];
                                     if (item.IsChecked == true)
                                     {
-                                        IVsHierarchyWrapper ref2 = (IVsHierarchyWrapper)item.Tag;
-                                        ref2.Remove();
+                                        IVsHierarchyWrapper reference = (IVsHierarchyWrapper)item.Tag;
+                                        reference.Remove();
                                         // Step the index back so the index++ below lands on the
                                         // item that slid into this slot after the removal; without
                                         // it every item right after a removed one would be
@@ -297,15 +296,15 @@ namespace Sharp.UnusedReferences
 
         private void GetHChildren(CheckBoxTreeViewItem Target, IVsHierarchyWrapper Source)
         {
-            foreach (IVsHierarchyWrapper longChild in Source.Children)
+            foreach (IVsHierarchyWrapper childWrapper in Source.Children)
             {
-                if (!CheckAddingNode(longChild))
+                if (!CheckAddingNode(childWrapper))
                     continue;
-                CheckBoxTreeViewItem child = CreateCheckBoxTreeViewItem(longChild);
+                CheckBoxTreeViewItem child = CreateCheckBoxTreeViewItem(childWrapper);
                 Target.Items.Add(child);
 
                 //RECURSIVE CALL
-                GetHChildren(child, longChild);
+                GetHChildren(child, childWrapper);
             }
         }
     }
