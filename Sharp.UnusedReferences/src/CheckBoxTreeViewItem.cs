@@ -138,21 +138,21 @@ namespace Sharp.UnusedReferences
 
         #region Type Conversion
         //more info at: http://www.codeproject.com/Articles/31616/Convert-GDI-Bitmap-to-WPF-Image
-        private static WPFDrawingImage WFormsImageToWPFImage(WindowsFormsDrawingImage Old_School_Image)
+        private static WPFDrawingImage WFormsImageToWPFImage(WindowsFormsDrawingImage WindowsFormsImage)
         {
             // The GDI+ image is re-encoded as PNG and decoded by WPF. The BitmapImage gets its own
             // copy of the bytes, so the first stream can be disposed. The copied stream stays
             // referenced by the BitmapImage, because without OnLoad caching it may be read lazily.
-            MemoryStream MEMsrmInstance = new MemoryStream();
-            Old_School_Image.Save(MEMsrmInstance, ImageFormat.Png);
-            System.Windows.Media.Imaging.BitmapImage BMPimgInstance = new System.Windows.Media.Imaging.BitmapImage();
-            BMPimgInstance.BeginInit();
-            BMPimgInstance.StreamSource = new MemoryStream(MEMsrmInstance.ToArray());
-            BMPimgInstance.EndInit();
-            WPFDrawingImage WPFimgInstance = new WPFDrawingImage();
-            WPFimgInstance.Source = BMPimgInstance;
-            MEMsrmInstance.Dispose();
-            return WPFimgInstance;
+            MemoryStream MemoryStreamInstance = new MemoryStream();
+            WindowsFormsImage.Save(MemoryStreamInstance, ImageFormat.Png);
+            System.Windows.Media.Imaging.BitmapImage BitmapImageInstance = new System.Windows.Media.Imaging.BitmapImage();
+            BitmapImageInstance.BeginInit();
+            BitmapImageInstance.StreamSource = new MemoryStream(MemoryStreamInstance.ToArray());
+            BitmapImageInstance.EndInit();
+            WPFDrawingImage WPFImageInstance = new WPFDrawingImage();
+            WPFImageInstance.Source = BitmapImageInstance;
+            MemoryStreamInstance.Dispose();
+            return WPFImageInstance;
         }
         #endregion
 
