@@ -70,8 +70,8 @@ namespace Sharp.UnusedReferences
         /// Copies a native image list into a WinForms ImageList, assuming 16x16 images drawn side
         /// by side into one strip, e.g. 3 images give a 48x16 bitmap.
         /// </summary>
-        public static ImageList GetImageList(IntPtr intPtr) {
-            HandleRef handleRef = new HandleRef(null, intPtr);
+        public static ImageList GetImageList(IntPtr ImageListHandle) {
+            HandleRef handleRef = new HandleRef(null, ImageListHandle);
             int imageCount = SafeNativeMethods.ImageList_GetImageCount(handleRef);
             Bitmap bitmap = new Bitmap(16 * imageCount, 16);
             Graphics graphics = Graphics.FromImage(bitmap);
@@ -111,17 +111,17 @@ namespace Sharp.UnusedReferences
         /// first type wins when several share one.
         /// </summary>
         public static Dictionary<string, Type> GetAvailableTypes(IVsHierarchy hier, bool ExcludeGlobalTypes) {
-            Dictionary<string, Type> namespaces = new Dictionary<string, Type>();
+            Dictionary<string, Type> types = new Dictionary<string, Type>();
             DynamicTypeService tds = (DynamicTypeService)ServiceProvider.GlobalProvider.GetService(typeof(DynamicTypeService));
             if(tds != null) {
-                ITypeDiscoveryService typeDiscoveryService = (ITypeDiscoveryService)tds.GetTypeDiscoveryService(hier);
+                ITypeDiscoveryService typeDiscoveryService = tds.GetTypeDiscoveryService(hier);
                 foreach(Type t in typeDiscoveryService.GetTypes(typeof(object), ExcludeGlobalTypes)) {
-                    if(!namespaces.ContainsKey(t.FullName)) {
-                        namespaces.Add(t.FullName, t);
+                    if(!types.ContainsKey(t.FullName)) {
+                        types.Add(t.FullName, t);
                     }
                 }
             }
-            return namespaces;
+            return types;
         }
 
         /// <summary>

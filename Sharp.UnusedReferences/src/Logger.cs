@@ -109,7 +109,7 @@ namespace Sharp.UnusedReferences
 
         public static int HideProgressBar()
         {
-            return StatusBar.Progress(ref UserID, 0, string.Empty, 0, 0); ;
+            return StatusBar.Progress(ref UserID, 0, string.Empty, 0, 0);
         }
     }
 }
