@@ -19,14 +19,14 @@ using Sharp.AssemblyUtilities;
 namespace Sharp.UnusedReferences
 {
 	[ProvideToolWindow(typeof(ToolWindowSolutionTree))]
-	[ProvideAutoLoad("{ADFC4E66-0397-11D1-9F4E-00A0C911004F}")]
+	[ProvideAutoLoad(UIContextGuids80.SolutionHasSingleProject)]
 	[ProvideMenuResource("Menus.ctmenu", 1)]
 	[PackageRegistration(UseManagedResourcesOnly = true)]
-	[ProvideAutoLoad("{93694FA0-0397-11D1-9F4E-00A0C911004F}")]
+	[ProvideAutoLoad(UIContextGuids80.SolutionHasMultipleProjects)]
 	[InstalledProductRegistration("#110", "#112", "1.0"
 	, IconResourceID = 2
 	)]
-	[Guid("69da9ebd-9c68-46e6-84fe-3f0d406313de")]
+	[Guid(GuidList.guidTWToolbarPkgString)]
 	[ProvideOptionPage(typeof(DialogPageOptions), "Unused References Removal", "Unused References", 0, 0, true)]
 	public sealed class PackageUnusedReferences : Package
 	{
