@@ -48,7 +48,7 @@ namespace Sharp.UnusedReferences
 				// Flags such as In, Out or Optional are printed glued to the type name with no
 				// separating space.
 				if (attrs != ParameterAttributes.None) 
-					sb.Append (((Enum)attrs).ToString());
+					sb.Append (attrs.ToString());
 				sb.Append (pi[i].ParameterType.ToString()).Append(" ").Append(pi[i].Name);
 			}
 			if (!isProperty) {
@@ -242,29 +242,29 @@ namespace Sharp.UnusedReferences
 		/// gives int.
 		/// </summary>
 		Type ReferencedType (Type t) {
-			return (t.HasElementType == true) ? ReferencedType (t.GetElementType()) : t;
+			return t.HasElementType ? ReferencedType (t.GetElementType()) : t;
 		}
-		String TypeStringWithInterfaces (Type t1) {
-			StringBuilder t2 = new StringBuilder (t1.ToString());
-			Type t3 = ReferencedType(t1);
-			Type[] interfaces = t3.GetInterfaces();
+		String TypeStringWithInterfaces (Type t) {
+			StringBuilder sb = new StringBuilder (t.ToString());
+			Type elementType = ReferencedType(t);
+			Type[] interfaces = elementType.GetInterfaces();
 			int n = 0;
 			if (interfaces.Length > 0) {
 				for (int i = 0; i < interfaces.Length; i++) {
 					// Lists only interfaces the base type does not already implement, so each
 					// level shows what it adds; a type without a base type, such as object or an
 					// interface, lists none.
-					if ((t3.BaseType != null) && !interfaces[i].IsAssignableFrom (t3.BaseType)) {
+					if ((elementType.BaseType != null) && !interfaces[i].IsAssignableFrom (elementType.BaseType)) {
 						if (n == 0)
-							t2.Append (" : ");
+							sb.Append (" : ");
 						else
-							t2.Append (", ");
-						t2.Append (interfaces[i].ToString());
+							sb.Append (", ");
+						sb.Append (interfaces[i].ToString());
 						n++;
 					}
 				}
 			}
-			return t2.ToString();
+			return sb.ToString();
 		}
 		public void EmitHierarchy () {
 			if (mt == null) return;
@@ -319,30 +319,30 @@ namespace Sharp.UnusedReferences
 
 				}
 				else {
-					String tnm = args[0];
-					Type type = TryLoad ( tnm, "mscorlib");
-					if (type == null) type = TryLoad ( tnm, "System");
+					String typeName = args[0];
+					Type type = TryLoad ( typeName, "mscorlib");
+					if (type == null) type = TryLoad ( typeName, "System");
 					if (type == null) {
 						// Last resort treats the namespace part as an assembly name, e.g.
 						// "Foo.Bar.Baz" tries assembly "Foo.Bar".
-						int k = tnm.LastIndexOf('.');
+						int k = typeName.LastIndexOf('.');
 						if (k > 0)
-							type = TryLoad ( tnm, tnm.Substring (0, k));
+							type = TryLoad ( typeName, typeName.Substring (0, k));
 					}
 					if (type != null)  DoOneType (type);
 					else { 
-						Console.WriteLine("Cannot load a type by the name '{0}'", tnm);
+						Console.WriteLine("Cannot load a type by the name '{0}'", typeName);
 					}
 				}
 			}
 			else {
-				String tnm = args[0];
+				String typeName = args[0];
 				// With "-a" but nothing after it, "-a" itself is used as the assembly name.
-				String ans = (args[1] == "-a" && args.Length > 2) ? args[2] : args[1];
-				Type type = TryLoad ( tnm, ans);
+				String assemblyName = (args[1] == "-a" && args.Length > 2) ? args[2] : args[1];
+				Type type = TryLoad ( typeName, assemblyName);
 				if (type != null)  DoOneType (type);
 				else 
-					Console.WriteLine("Cannot load a type by the name '{0}'\n from assembly '{1}'", tnm, ans);
+					Console.WriteLine("Cannot load a type by the name '{0}'\n from assembly '{1}'", typeName, assemblyName);
 			}
 		}
 
