@@ -41,16 +41,15 @@ namespace Sharp.UnusedReferences
             }
             else
             {
-                // Passed to CreatePane as its visibility and clear-with-solution flags, both set
-                // to 1.
-                const int flag_ActivatePane = 1;
-                const int dontForceVisible = 1;
+                // CreatePane's visibility and clear-with-solution flags.
+                const int clearWithSolution = 1;
+                const int initiallyVisible = 1;
                 Guid windowPaneGuid = VSConstants.GUID_OutWindowGeneralPane;
                 IVsOutputWindowPane windowPane;
                 // The General pane may not exist yet; create it, then fetch it again.
                 if(ErrorHandler.Failed(outWindow.GetPane(ref windowPaneGuid, out windowPane)))
                 {
-                    if(ErrorHandler.Succeeded(outWindow.CreatePane(ref windowPaneGuid, null, dontForceVisible, flag_ActivatePane)))
+                    if(ErrorHandler.Succeeded(outWindow.CreatePane(ref windowPaneGuid, null, initiallyVisible, clearWithSolution)))
                     {
                         outWindow.GetPane(ref windowPaneGuid, out windowPane);
                     }
