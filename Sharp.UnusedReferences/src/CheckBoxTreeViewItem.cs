@@ -263,18 +263,18 @@ namespace Sharp.UnusedReferences
             }
         }
 
-        Stretch ImagesStretch_VAL;
+        Stretch imagesStretch;
         public Stretch ImagesStretch 
         {
-            get { return ImagesStretch_VAL; }
-            set { ImagesStretch_VAL = value; }
+            get { return imagesStretch; }
+            set { imagesStretch = value; }
         }
 
-        bool IsBeingUpdated_VAL;
+        bool isBeingUpdated;
         public bool IsBeingUpdated 
         { 
-            get { return IsBeingUpdated_VAL; } 
-            private set { IsBeingUpdated_VAL = value; } 
+            get { return isBeingUpdated; } 
+            private set { isBeingUpdated = value; } 
         }
 
         /// <summary>
